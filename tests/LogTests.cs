@@ -1,0 +1,65 @@
+using System.IO;
+using Xunit;
+
+namespace Evrinex.Tests
+{
+    /// <summary>LogMsg is static: tests that log run alone, after the others.</summary>
+    [CollectionDefinition("Log file", DisableParallelization = true)]
+    public class LogFileCollection
+    {
+    }
+
+    [Collection("Log file")]
+    public class LogTests
+    {
+        static string ReadLog(string FileName)
+        {
+            using (var Stream = new FileStream(FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var Reader = new StreamReader(Stream))
+            {
+                return Reader.ReadToEnd();
+            }
+        }
+
+        [Fact]
+        public void LogsCallersAboveTheLevelAndRollsOver()
+        {
+            string Folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Folder);
+            LogMsg.SetLogFilePath(Folder);
+            LogMsg.SetLogVerbosity(LogMsg.LogEntryExit);
+            try
+            {
+                new LogEntry();
+                new LogEntry(1, "too verbose");
+                new LogExit(-1, "leaving");
+                new LogMessage("hello");
+                new LogData("buffer ", new byte[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 0xAB });
+                string Log = ReadLog(Folder + "SigPlusNET.log");
+                string Caller = "Evrinex.Tests.LogTests.LogsCallersAboveTheLevelAndRollsOver";
+                Assert.Contains(" MethodEntry:" + Caller + " Entry \n", Log.Replace("\r", ""));
+                Assert.Contains("  MethodExit:" + Caller + " Exit leaving", Log);
+                Assert.Contains("       Event:" + Caller + " hello", Log);
+                Assert.Contains("        Data:" + Caller + " Entry buffer 0000 :  00 01", Log);
+                Assert.Contains(" 0F\r\n" + new string(' ', 50) + "0010 :  AB", Log);
+                Assert.DoesNotContain("too verbose", Log);
+
+                LogMsg.SetMaxLogFileSize(Log.Length + 100);
+                for (int i = 0; i < 5; i++)
+                {
+                    new LogMessage("filler " + i);
+                }
+                Assert.Contains("hello", ReadLog(Folder + "SigPlusNETbak.log"));
+                string Rolled = ReadLog(Folder + "SigPlusNET.log");
+                Assert.Contains(" Starting", Rolled);
+                Assert.DoesNotContain("hello", Rolled);
+            }
+            finally
+            {
+                LogMsg.SetLogVerbosity(LogMsg.NoLogging);
+                LogMsg.SetMaxLogFileSize(1048576);
+                LogMsg.CloseLogWriter();
+            }
+        }
+    }
+}
