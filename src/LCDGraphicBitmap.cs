@@ -193,15 +193,13 @@ namespace Evrinex {
                 Width = 0; // Overall Bitmap Width
                 Height = 0; // Overall Bitmap Height
             } else {
-                Width = (short)(ImageData.Width); // Overall Bitmap Width
-                Height = (short)(ImageData.Height); // Overall Bitmap Height
+                Width = (short)(ImageData.Width - OffsetX); // Width from the offset to the right edge
+                Height = (short)(ImageData.Height - OffsetY); // Height from the offset to the bottom edge
                 Threshold = 128; // Why? This parameter is missing, so we just use a default value.
                 Init(XPos, YPos, Width, Height, PixelDepth);
                 System.Drawing.Color c;
                 for(int j = 0; j < Height; j++) {
                     for(int i = 0; i < Width; i++) {
-                        // The whole image size is used as the copy size here, so any nonzero
-                        // offset reads past the right or bottom edge and GetPixel throws.
                         c = ImageData.GetPixel(i + OffsetX, j + OffsetY);
                         SetPixel(i, j, c);
                     } // for
