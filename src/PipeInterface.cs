@@ -29,8 +29,8 @@ namespace Evrinex
 
             // Directions are the reverse of the names: ReadPipe carries data out to the server and
             // WritePipe brings data in, so the names follow the server's side.
-            ReadPipe = new NamedPipeClientStream(DefaultServerName, ReadPipeName, PipeDirection.Out);
-            WritePipe = new NamedPipeClientStream(DefaultServerName, WritePipeName, PipeDirection.In);
+            ReadPipe = new NamedPipeClientStream(Tab.TabletParams.PipeServerName, ReadPipeName, PipeDirection.Out);
+            WritePipe = new NamedPipeClientStream(Tab.TabletParams.PipeServerName, WritePipeName, PipeDirection.In);
             try
             {
                 // Waits at most 100 ms. On failure both pipes are closed and cleared, so no

@@ -17,5 +17,7 @@ namespace Evrinex
         internal string SigSockClientName = "localhost";
         /// <summary>Port of the pad's web service</summary>
         internal int SigSockPort = SigWebInterface.SigWebPort;
+        /// <summary>Host of the pipe server</summary>
+        internal string PipeServerName = PipeInterface.DefaultServerName;
     }
 }
