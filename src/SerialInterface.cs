@@ -240,9 +240,8 @@ namespace Evrinex
                     try
                     {
                         int GotData = ComIf.Read(PktBuff, 0, BytesToRead);
-                        // The whole allocated buffer is passed on even when Read returned fewer
-                        // bytes than BytesToRead.
-                        Tab.AddToCircularBuffer(PktBuff);
+                        // Only the bytes Read returned are passed on.
+                        Tab.CircBuff.AddToCircularBuffer(PktBuff, GotData);
                     }
                     catch
                     {
