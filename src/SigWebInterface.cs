@@ -93,6 +93,7 @@ namespace Evrinex
             if (!RawIf)
                 Tab.StartSerialInputHandler();
 
+            ThreadRunning = true;
             RecvThread.Start();
             return true;
         } // end of Init()
@@ -122,7 +123,7 @@ namespace Evrinex
 
                         var chars = ds.ToCharArray();
                         int ci = 0;
-                        byte[] data = new byte[ds.Length >> 1];
+                        byte[] data = new byte[(ds.Length - 2) >> 1];
                         // The first and last characters of the reply are skipped, so the hex
                         // digits are read as if wrapped in one character at each end; each pair
                         // after that makes one byte, high digit first.
