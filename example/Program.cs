@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Evrinex.Stubs;
 
@@ -29,15 +27,11 @@ namespace Evrinex.Example
             LogMsg.SetLogFilePath(LogFolder);
             LogMsg.SetLogVerbosity(LogMsg.LogVerbose);
 
-            var Free = new TcpListener(IPAddress.Loopback, 0);
-            Free.Start();
-            int Port = ((IPEndPoint)Free.LocalEndpoint).Port;
-            Free.Stop();
-            var Pad = new SigWebStandIn(Port);
+            var Pad = new SigWebStandIn();
 
             var Tablet = new TabletInterface();
             Tablet.TabletParams.SigSockClientName = "localhost";
-            Tablet.TabletParams.SigSockPort = Port;
+            Tablet.TabletParams.SigSockPort = Pad.Port;
             var PenInput = new List<byte>();
             Tablet.SerialInput += Chunk => { lock (PenInput) PenInput.AddRange(Chunk); };
             var Interface = new SigWebInterface(Tablet);

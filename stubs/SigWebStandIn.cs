@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
@@ -13,6 +14,8 @@ namespace Evrinex.Stubs
 {
     internal class SigWebStandIn
     {
+        /// <summary>The free loopback port it listens on</summary>
+        internal readonly int Port;
         /// <summary>True between OpenTablet/1 and CloseTablet</summary>
         internal volatile bool TabletOpen;
         /// <summary>Every byte posted to TabletData, in order</summary>
@@ -22,8 +25,12 @@ namespace Evrinex.Stubs
         private readonly HttpListener Listener = new HttpListener();
         private readonly Thread ServeThread;
 
-        internal SigWebStandIn(int Port)
+        internal SigWebStandIn()
         {
+            var Free = new TcpListener(IPAddress.Loopback, 0);
+            Free.Start();
+            Port = ((IPEndPoint)Free.LocalEndpoint).Port;
+            Free.Stop();
             Listener.Prefixes.Add("http://localhost:" + Port + "/");
             Listener.Start();
             ServeThread = new Thread(Serve);

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Evrinex.Stubs;
 using Xunit;
@@ -12,14 +10,10 @@ namespace Evrinex.Tests
         [Fact]
         public void CarriesBytesThroughThePadService()
         {
-            var Free = new TcpListener(IPAddress.Loopback, 0);
-            Free.Start();
-            int Port = ((IPEndPoint)Free.LocalEndpoint).Port;
-            Free.Stop();
-            var Service = new SigWebStandIn(Port);
+            var Service = new SigWebStandIn();
             var Tablet = new TabletInterface();
             Tablet.TabletParams.SigSockClientName = "localhost";
-            Tablet.TabletParams.SigSockPort = Port;
+            Tablet.TabletParams.SigSockPort = Service.Port;
             var Input = new List<byte>();
             Tablet.SerialInput += Chunk => { lock (Input) Input.AddRange(Chunk); };
             try
