@@ -58,7 +58,7 @@ namespace Evrinex.Example
 
             Tablet.CloseTablet();
             Pad.Stop();
-            Console.WriteLine("Log: " + LogFolder + "SigPlusNET.log");
+            Console.WriteLine("Log folder: " + LogFolder);
             return 0;
         }
     }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Evrinex.Tests
@@ -21,6 +22,12 @@ namespace Evrinex.Tests
             }
         }
 
+        /// <summary>The log in the folder, found by its ending: the backup ends in "bak.log"</summary>
+        static string FindLog(string Folder, bool Backup)
+        {
+            return Directory.GetFiles(Folder, "*.log").Single(Name => Name.EndsWith("bak.log") == Backup);
+        }
+
         [Fact]
         public void LogsCallersAboveTheLevelAndRollsOver()
         {
@@ -35,7 +42,7 @@ namespace Evrinex.Tests
                 new LogExit(-1, "leaving");
                 new LogMessage("hello");
                 new LogData("buffer ", new byte[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 0xAB });
-                string Log = ReadLog(Folder + "SigPlusNET.log");
+                string Log = ReadLog(FindLog(Folder, false));
                 string Caller = "Evrinex.Tests.LogTests.LogsCallersAboveTheLevelAndRollsOver";
                 Assert.Contains(" MethodEntry:" + Caller + " Entry \n", Log.Replace("\r", ""));
                 Assert.Contains("  MethodExit:" + Caller + " Exit leaving", Log);
@@ -49,8 +56,8 @@ namespace Evrinex.Tests
                 {
                     new LogMessage("filler " + i);
                 }
-                Assert.Contains("hello", ReadLog(Folder + "SigPlusNETbak.log"));
-                string Rolled = ReadLog(Folder + "SigPlusNET.log");
+                Assert.Contains("hello", ReadLog(FindLog(Folder, true)));
+                string Rolled = ReadLog(FindLog(Folder, false));
                 Assert.Contains(" Starting", Rolled);
                 Assert.DoesNotContain("hello", Rolled);
             }
