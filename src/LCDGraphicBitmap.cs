@@ -122,6 +122,7 @@ namespace Evrinex {
                         SetPixel(i, j, c);
                     } // for
                 } // for
+                ImageData.Dispose(); // Frees the image and the file it holds open
             } // if
             return;
         } // LCDGraphicBitmap
@@ -151,6 +152,7 @@ namespace Evrinex {
                         SetPixel(i, j, c);
                     } // for
                 } // for
+                ImageData.Dispose(); // Frees the image and the file it holds open
             } // if
             return;
         } // LCDGraphicBitmap

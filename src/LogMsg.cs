@@ -241,11 +241,14 @@ namespace Evrinex
         /// </summary>
         public static void CloseLogWriter() 
         {
-            // Close the log file if its open
-            if (LogMsg.LogWriterOpen) 
+            // Close the log file if its open, under the lock so that no thread is writing to it
+            lock (LogLock)
             {
-                LogMsg.LogWriter.Close();
-                LogMsg.LogWriterOpen = false;
+                if (LogMsg.LogWriterOpen) 
+                {
+                    LogMsg.LogWriter.Close();
+                    LogMsg.LogWriterOpen = false;
+                }
             }
         }
         /// <summary>
@@ -394,6 +397,8 @@ namespace Evrinex
             Monitor.Enter(LogLock);
             try 
             {
+                // Checked again under the lock, as another thread may have closed the log since
+                if (!LogMsg.LogWriterOpen) return;
                 // Set time stamp for a record of when this object was logged
                 Msg.TimeStamp = DateTime.Now;
                 // Init the message
@@ -409,7 +414,22 @@ namespace Evrinex
                     catch (Exception e) 
                     {
                         WriteError = e.ToString();
+                        break;
                     }
+                }
+                // A failed write is not retried: the log is closed, so later calls return early
+                // until InitLogWriter succeeds again.
+                if (WriteError != null)
+                {
+                    LogMsg.LogWriterOpen = false;
+                    try
+                    {
+                        LogMsg.LogWriter.Close();
+                    }
+                    catch
+                    {
+                    }
+                    return;
                 }
             
                 // Update the log file size
@@ -421,22 +441,19 @@ namespace Evrinex
                     // The writer must be closed before the move, because the open StreamWriter
                     // holds the file and the move would otherwise fail.
                     System.IO.FileInfo logFile = new System.IO.FileInfo(LogMsg.LogFileName);
-                    LogMsg.LogWriter.Close();
-                    // The backup name is the base name with "bak.log" appended, so base
-                    // "SigPlusNET" rolls to "SigPlusNETbak.log"; only one backup is kept and the
-                    // previous one is deleted first.
-                    string backupFileName = LogMsg.LogFileBaseName +"bak.log";
-                    System.IO.FileInfo saveLog = new System.IO.FileInfo(backupFileName);
-                    if(saveLog.Exists)
-                    {
-                        saveLog.Delete();
-                    }
-                    // The delete, the move and the writer closed just above all run outside the
-                    // inner try, so an exception from them leaves the lock released by finally but
-                    // LogWriterOpen still true.
-                    logFile.MoveTo(backupFileName);
                     try
                     {
+                        LogMsg.LogWriter.Close();
+                        // The backup name is the base name with "bak.log" appended, so base
+                        // "SigPlusNET" rolls to "SigPlusNETbak.log"; only one backup is kept and the
+                        // previous one is deleted first.
+                        string backupFileName = LogMsg.LogFileBaseName +"bak.log";
+                        System.IO.FileInfo saveLog = new System.IO.FileInfo(backupFileName);
+                        if(saveLog.Exists)
+                        {
+                            saveLog.Delete();
+                        }
+                        logFile.MoveTo(backupFileName);
                         LogMsg.LogWriter = new StreamWriter(LogMsg.LogFileName, true);
                         LogMsg.LogWriter.AutoFlush = true;
                         LogMsg.LogFileSize = 0;
@@ -447,8 +464,8 @@ namespace Evrinex
                     }
                     catch
                     {
-                        // After a failed reopen every later LogIt returns early until
-                        // InitLogWriter succeeds again.
+                        // After a failed close, delete, move or reopen every later LogIt returns
+                        // early until InitLogWriter succeeds again.
                         LogMsg.LogWriterOpen = false;
                     }
                 }
@@ -470,8 +487,8 @@ namespace Evrinex
 
             // Return right away if not verbose
             if (Msg.Verbosity > LogMsg.LogVerbosity) return;
-            // Same as LogIt without rollover, so it never closes or moves the file and takes less
-            // time under the lock.
+            // Same as LogIt without rollover, so but for a failed write it never closes or moves
+            // the file, and it takes less time under the lock.
             if (!LogMsg.LogWriterOpen)
             {
                 return;
@@ -481,6 +498,8 @@ namespace Evrinex
             Monitor.Enter(LogLock);
             try
             {
+                // Checked again under the lock, as another thread may have closed the log since
+                if (!LogMsg.LogWriterOpen) return;
                 // Set time stamp for a record of when this object was logged
                 Msg.TimeStamp = DateTime.Now;
                 // Init the message
@@ -496,7 +515,22 @@ namespace Evrinex
                     catch (Exception e)
                     {
                         WriteError = e.ToString();
+                        break;
                     }
+                }
+                // A failed write is not retried: the log is closed, so later calls return early
+                // until InitLogWriter succeeds again.
+                if (WriteError != null)
+                {
+                    LogMsg.LogWriterOpen = false;
+                    try
+                    {
+                        LogMsg.LogWriter.Close();
+                    }
+                    catch
+                    {
+                    }
+                    return;
                 }
 
                 // Update the log file size

@@ -83,14 +83,20 @@ namespace Evrinex
             while (true)
             {
                 // Blocks until data arrives; only the received count is appended to the circular
-                // buffer.
+                // buffer, and a read of 0 bytes means the server closed its end, which ends the loop.
                 int len = WritePipe.Read(buffer, 0, 256);
                 new LogMessage("Recieved " + len.ToString() + "  bytes");
                 if (len > 0)
                 {
                     Tab.CircBuff.AddToCircularBuffer(buffer, len);
                 }
+                else
+                {
+                    break;
+                }
             }
+
+            new LogExit();
         }
 
         internal override bool Close()

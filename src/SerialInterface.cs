@@ -233,7 +233,17 @@ namespace Evrinex
                     break;
                 // Reads only what is already buffered, so Read rarely waits on its 50 ms timeout
                 // and the kill flag gets checked often.
-                int BytesToRead = ComIf.BytesToRead;
+                int BytesToRead;
+                try
+                {
+                    BytesToRead = ComIf.BytesToRead;
+                }
+                catch
+                {
+                    // The port failed, for example the pad was unplugged: the loop ends, so
+                    // ThreadRunning is cleared and CloseComIf does not wait forever.
+                    break;
+                }
                 if (BytesToRead > 0)
                 {
                     byte[] PktBuff = new byte[BytesToRead];
@@ -246,6 +256,7 @@ namespace Evrinex
                     catch
                     {
                         Error = true;
+                        TabletInterface.SigSleep(1);
                     }
                 }
                 else

@@ -118,7 +118,9 @@ namespace Evrinex
 
                     if (numBytes > 0)
                     {
-                        string ds = GetProperty(BaseUri + "TabletData");
+                        string ds;
+                        try { ds = GetProperty(BaseUri + "TabletData"); }
+                        catch { continue; }
                         int i, v;
 
                         var chars = ds.ToCharArray();

@@ -1,5 +1,7 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Evrinex.Tests
@@ -66,6 +68,42 @@ namespace Evrinex.Tests
                 LogMsg.SetLogVerbosity(LogMsg.NoLogging);
                 LogMsg.SetMaxLogFileSize(1048576);
                 LogMsg.CloseLogWriter();
+            }
+        }
+
+        [Fact]
+        public void AFailedWriteOrRolloverClosesTheLog()
+        {
+            string Folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+            string Full = Folder + "full" + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Full);
+            // A disk of one page, filled; and a folder that holds the name of Moved.log's backup.
+            Process.Start("mount", "-t tmpfs -o size=4k tmpfs " + Full).WaitForExit();
+            File.WriteAllBytes(Full + "filler", new byte[4096]);
+            Directory.CreateDirectory(Folder + "Movedbak.log");
+            LogMsg.SetLogFilePath(Full);
+            LogMsg.SetLogVerbosity(LogMsg.LogEntryExit);
+            try
+            {
+                Assert.True(LogMsg.InitLogWriter("Full"));
+                Assert.True(Task.Run(() => new LogMessage("lost")).Wait(5000));
+                Assert.True(LogMsg.InitLogWriter("Full"));
+                Assert.True(Task.Run(() => LogMsg.FastLogIt(new LogMsg("lost"))).Wait(5000));
+
+                LogMsg.SetLogFilePath(Folder);
+                Assert.True(LogMsg.InitLogWriter("Moved"));
+                LogMsg.SetMaxLogFileSize(10);
+                new LogMessage("before the rollover");
+                new LogMessage("after the rollover");
+                Assert.Contains("before the rollover", ReadLog(Folder + "Moved.log"));
+                Assert.DoesNotContain("after the rollover", ReadLog(Folder + "Moved.log"));
+            }
+            finally
+            {
+                LogMsg.SetLogVerbosity(LogMsg.NoLogging);
+                LogMsg.SetMaxLogFileSize(1048576);
+                LogMsg.CloseLogWriter();
+                Process.Start("umount", "-l " + Full).WaitForExit();
             }
         }
     }

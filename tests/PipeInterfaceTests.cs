@@ -8,19 +8,33 @@ namespace Evrinex.Tests
 {
     public class PipeInterfaceTests
     {
+        /// <summary>
+        /// Opens the tablet raw against the pipe server's stand-in: the tablet writes into
+        /// EvrinexReadPipe and reads EvrinexWritePipe.
+        /// </summary>
+        static PipeInterface Open(TabletInterface Tablet, NamedPipeServerStream FromTablet, NamedPipeServerStream ToTablet)
+        {
+            Task Accepted = Task.Run(() => { FromTablet.WaitForConnection(); ToTablet.WaitForConnection(); });
+            var Interface = new PipeInterface(Tablet);
+            Assert.True(Tablet.OpenTablet(Interface, true));
+            Accepted.Wait(5000);
+            return Interface;
+        }
+
+        static Thread ReadThread(PipeInterface Interface)
+        {
+            return (Thread)typeof(PipeInterface).GetField("ReadThread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Interface);
+        }
+
         [Fact]
         public void CarriesBytesBothWaysThroughThePipeServer()
         {
             var Tablet = new TabletInterface();
             Tablet.TabletParams.PipeServerName = ".";
-            // The pipe server's stand-in: the tablet writes into EvrinexReadPipe and reads EvrinexWritePipe.
             using (var FromTablet = new NamedPipeServerStream(PipeInterface.ReadPipeName, PipeDirection.In))
             using (var ToTablet = new NamedPipeServerStream(PipeInterface.WritePipeName, PipeDirection.Out))
             {
-                Task Accepted = Task.Run(() => { FromTablet.WaitForConnection(); ToTablet.WaitForConnection(); });
-                var Interface = new PipeInterface(Tablet);
-                Assert.True(Tablet.OpenTablet(Interface, true));
-                Accepted.Wait(5000);
+                var Interface = Open(Tablet, FromTablet, ToTablet);
 
                 byte[] Sent = Enumerable.Range(0, 600).Select(i => (byte)i).ToArray();
                 Assert.True(Interface.Write(Sent));
@@ -37,8 +51,22 @@ namespace Evrinex.Tests
 
                 Assert.True(Tablet.CloseTablet());
                 Assert.Null(Interface.ReadPipe);
-                var ReadThread = (Thread)typeof(PipeInterface).GetField("ReadThread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Interface);
-                Assert.True(ReadThread.Join(5000));
+                Assert.True(ReadThread(Interface).Join(5000));
+            }
+        }
+
+        [Fact]
+        public void ReadThreadEndsWhenTheServerClosesItsPipe()
+        {
+            var Tablet = new TabletInterface();
+            Tablet.TabletParams.PipeServerName = ".";
+            using (var FromTablet = new NamedPipeServerStream(PipeInterface.ReadPipeName, PipeDirection.In))
+            using (var ToTablet = new NamedPipeServerStream(PipeInterface.WritePipeName, PipeDirection.Out))
+            {
+                var Interface = Open(Tablet, FromTablet, ToTablet);
+                ToTablet.Dispose();
+                Assert.True(ReadThread(Interface).Join(5000));
+                Assert.True(Tablet.CloseTablet());
             }
         }
 

@@ -65,6 +65,32 @@ namespace Evrinex.Tests
         }
 
         [Fact]
+        public void CloseEndsWhenThePadIsUnplugged()
+        {
+            string Port = Path.Combine(Environment.CurrentDirectory, "COM93");
+            string Pad = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var Socat = Process.Start("socat", "pty,rawer,link=" + Port + " pty,rawer,link=" + Pad);
+            var Tablet = new TabletInterface();
+            Tablet.TabletParams.PortNumber = 93;
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(Port) && File.Exists(Pad), 5000));
+                Assert.True(Tablet.OpenTablet(new SerialInterface(Tablet), true));
+                Socat.Kill();
+                Socat.WaitForExit();
+                // Gives the receive thread time to meet the failed port before Close asks it to end.
+                TabletInterface.SigSleep(200);
+                Assert.True(Task.Run(() => Tablet.CloseTablet()).Wait(5000));
+            }
+            finally
+            {
+                if (!Socat.HasExited) Socat.Kill();
+                File.Delete(Port);
+                File.Delete(Pad);
+            }
+        }
+
+        [Fact]
         public void OpenFailsWithNoPortAndLeavesNoHandlerRunning()
         {
             var Tablet = new TabletInterface();
