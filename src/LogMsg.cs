@@ -372,6 +372,22 @@ namespace Evrinex
         }
 
         /// <summary>
+        /// A failed write is not retried: the log is closed, so later calls return early until
+        /// InitLogWriter succeeds again. A failure of the close itself is ignored.
+        /// </summary>
+        private static void CloseAfterFailedWrite()
+        {
+            LogMsg.LogWriterOpen = false;
+            try
+            {
+                LogMsg.LogWriter.Close();
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
         /// LogMsg
         /// write a message to the log file if conditions are right
         /// </summary>
@@ -417,18 +433,9 @@ namespace Evrinex
                         break;
                     }
                 }
-                // A failed write is not retried: the log is closed, so later calls return early
-                // until InitLogWriter succeeds again.
                 if (WriteError != null)
                 {
-                    LogMsg.LogWriterOpen = false;
-                    try
-                    {
-                        LogMsg.LogWriter.Close();
-                    }
-                    catch
-                    {
-                    }
+                    CloseAfterFailedWrite();
                     return;
                 }
             
@@ -518,18 +525,9 @@ namespace Evrinex
                         break;
                     }
                 }
-                // A failed write is not retried: the log is closed, so later calls return early
-                // until InitLogWriter succeeds again.
                 if (WriteError != null)
                 {
-                    LogMsg.LogWriterOpen = false;
-                    try
-                    {
-                        LogMsg.LogWriter.Close();
-                    }
-                    catch
-                    {
-                    }
+                    CloseAfterFailedWrite();
                     return;
                 }
 
