@@ -368,16 +368,16 @@ namespace Evrinex {
             long Blue,
                   Green,
                   Red;
-            Blue = (Int64)(V.B);
-            Green = (Int64)(V.G);
-            Red = (Int64)(V.R);
+            Blue = V.B;
+            Green = V.G;
+            Red = V.R;
             // This packs the colour as 0xBBGGRR, with red in the low byte, so the case constants
             // read blue first.
-            Combined = (Int64)((Blue << 16) | (Green << 8) | (Red));
+            Combined = (Blue << 16) | (Green << 8) | (Red);
 
             // Only four exact colours map to a value. Any other colour, even one that is nearly
             // exact, becomes 0 and writes nothing.
-            switch((Int64)Combined) {
+            switch(Combined) {
                 case 0x000000:
                     B = 0;
                     break;
@@ -442,15 +442,15 @@ namespace Evrinex {
             long Blue,
                   Green,
                   Red;
-            Blue = (Int64)(V.B);
-            Green = (Int64)(V.G);
-            Red = (Int64)(V.R);
+            Blue = V.B;
+            Green = V.G;
+            Red = V.R;
 
             // This uses the same 0xBBGGRR order, so for example 0x0000ff is pure red.
-            Combined = (Int64)((Blue << 16) | (Green << 8) | (Red));
+            Combined = (Blue << 16) | (Green << 8) | (Red);
 
             // Only the 16 exact colours listed map to an index. Any other colour becomes 0.
-            switch((Int64)Combined) {
+            switch(Combined) {
                 case 0x000000:
                     B = 0x00;
                     break;
@@ -537,9 +537,9 @@ namespace Evrinex {
             long Blue,
                   Green,
                   Red;
-            Blue = (Int64)(V.B);
-            Green = (Int64)(V.G);
-            Red = (Int64)(V.R);
+            Blue = V.B;
+            Green = V.G;
+            Red = V.R;
             // The value is built as 0xBBGGRR.
             Combined = (Blue << 16) | (Green << 8) | (Red);
             if(Buffer == null) {
