@@ -75,8 +75,8 @@ namespace Evrinex
 
 		internal ushort getPosX() {
 			// Big-endian: bytes 0x01, 0x40 read back as 320.
-			return (ushort)((ushort)CmdBuffer[2] << 8 |
-						(ushort)CmdBuffer[3]);
+			return (ushort)(CmdBuffer[2] << 8 |
+						CmdBuffer[3]);
 		}
 
 		internal void setPosX(ushort v) {
@@ -85,8 +85,8 @@ namespace Evrinex
 		}
 
 		internal ushort getPosY() {
-			return (ushort)((ushort)CmdBuffer[4] << 8 |
-						(ushort)CmdBuffer[5]);
+			return (ushort)(CmdBuffer[4] << 8 |
+						CmdBuffer[5]);
 		}
 
 		internal void setPosY(ushort v) {
@@ -95,8 +95,8 @@ namespace Evrinex
 		}
 
 		internal ushort getSizeX() {
-			return (ushort)((ushort)CmdBuffer[6] << 8 |
-						(ushort)CmdBuffer[7]);
+			return (ushort)(CmdBuffer[6] << 8 |
+						CmdBuffer[7]);
 		}
 
 		internal void setSizeX(ushort v) {
@@ -105,8 +105,8 @@ namespace Evrinex
 		}
 
 		internal ushort getSizeY() {
-			return (ushort)((ushort)CmdBuffer[8] << 8 |
-						(ushort)CmdBuffer[9]);
+			return (ushort)(CmdBuffer[8] << 8 |
+						CmdBuffer[9]);
 		}
 
 		internal void setSizeY(ushort v) {
