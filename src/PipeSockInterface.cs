@@ -98,7 +98,7 @@ namespace Evrinex
 
             // The four-byte header is the payload length, least significant byte first; bytes 1,
             // 0, 0, 0 mean a one-byte payload.
-            int Length = (byte)Msg[3];
+            int Length = Msg[3];
             Length <<= 8;
             Length |= Msg[2];
             Length <<= 8;
