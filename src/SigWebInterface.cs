@@ -231,6 +231,6 @@ namespace Evrinex
                 cV += (char)(V - 10);
             }
             return cV;
-        } // end of ToAsicHex(int)
+        } // end of ToAsciiHex(int)
     } // end of class SigWebInterface
 } // end of namespace Evrinex
